@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Identity;
+
+namespace TorriLix.Data
+{
+    public class ApplicationUser : IdentityUser
+    {
+    }
+}
