@@ -1,5 +1,4 @@
 using ClosedXML.Excel;
-using Microsoft.EntityFrameworkCore;
 using TorriLix.Data;
 
 namespace TorriLix.Repository.Controllers
@@ -10,26 +9,22 @@ namespace TorriLix.Repository.Controllers
     public class ExportLA : IExportLA
     {
         private readonly ApplicationDbContext _db;
+        private readonly IWorkSlipLA _workSlipLA;
 
-        public ExportLA(ApplicationDbContext db)
+        public ExportLA(ApplicationDbContext db, IWorkSlipLA workSlipLA)
         {
             _db = db;
+            _workSlipLA = workSlipLA;
         }
 
         public bool ExportWorkSlipToExcel(int id, Stream stream)
         {
-            var slip = _db.WorkSlips
-                .Include(x => x.Tasks)
-                .Include(x => x.SlipCategories)
-                .Include(x => x.CylinderHeadParts)
-                .Include(x => x.EngineParts)
-                .Include(x => x.WorkHours)
-                .AsSplitQuery()
-                .FirstOrDefault(x => x.Id == id);
-            if (slip is null)
+            if (!_db.WorkSlips.Any(x => x.Id == id))
             {
                 return false;
             }
+
+            var slip = _workSlipLA.GetWorkSlip(id);
 
             using var workbook = new XLWorkbook();
             var sheet = workbook.Worksheets.Add("Bon de travail");
@@ -74,11 +69,10 @@ namespace TorriLix.Repository.Controllers
             }
 
             row++;
-            var names = _db.Employes.ToDictionary(x => x.Id, x => x.Name);
             Line("Heures", "Date", "Début", "Fin", "Total");
             foreach (var workTime in slip.WorkHours!.OrderBy(x => x.Date))
             {
-                Line(names.GetValueOrDefault(workTime.EmployeId), workTime.Date, workTime.StartTime, workTime.EndTime, workTime.TotalHours);
+                Line(workTime.EmployeName, workTime.Date, workTime.StartTime, workTime.EndTime, workTime.TotalHours);
             }
 
             Line("Total", null, null, null, slip.WorkHours!.Sum(x => x.TotalHours));

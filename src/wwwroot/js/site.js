@@ -1,5 +1,12 @@
 // TorriLix: the page scripts, plain fetch() calls to the controllers.
 
+// The Identity UI sign-in form takes a user name in its Email field (see UserNameSignInFilter).
+const signInName = document.getElementById('Input_Email');
+if (signInName) {
+    signInName.type = 'text';
+    signInName.removeAttribute('data-val-email');
+}
+
 function show(text) {
     document.getElementById('message').textContent = text;
 }
