@@ -66,6 +66,7 @@ namespace TorriLix.UI.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult Save(NoteVM model)
         {
             try
@@ -109,6 +110,7 @@ namespace TorriLix.UI.Controllers
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult Delete(int id)
         {
             try

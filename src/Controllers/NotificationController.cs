@@ -51,6 +51,7 @@ namespace TorriLix.UI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult MarkAsRead(int id)
         {
             // The id is looked up in the list GetNotifications returns, so an id that is not in
@@ -68,6 +69,7 @@ namespace TorriLix.UI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult Delete(int id)
         {
             var notification = _notificationLA.GetNotifications()

@@ -43,6 +43,7 @@ namespace TorriLix.UI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> Create(CreateUserVM model)
         {
             // An invalid model redisplays the form with the posted values.
@@ -85,6 +86,7 @@ namespace TorriLix.UI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> ChangePassword(ChangePasswordVM model)
         {
             if (!ModelState.IsValid)
@@ -115,6 +117,7 @@ namespace TorriLix.UI.Controllers
             return View(model);
         }
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> Delete(string id)
         {
             // An unknown id gives 404.

@@ -55,6 +55,7 @@ namespace TorriLix.UI.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult Save(WorkSlipVM model)
         {
             try
@@ -80,6 +81,7 @@ namespace TorriLix.UI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult SaveWorkTimes(int workSlipId, int employeId, IList<WorkTimeVM> workTimes)
         {
             // Admins edit any employee; members only their own.
@@ -235,6 +237,7 @@ namespace TorriLix.UI.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public IActionResult ConvertIntoRebuiltEngine(WorkSlipVM model, string noEngine)
         {
             var entity = WorkSlipMapper.ToEntity(model);

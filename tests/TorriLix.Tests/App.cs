@@ -39,16 +39,19 @@ namespace TorriLix.Tests
             var client = Anonymous();
             var response = await PostPage(client, "/Identity/Account/Login", ("Input.Email", user), ("Input.Password", password));
             Assert.Equal("/", response.Headers.Location?.OriginalString);
+            // As site.js does, later requests carry the page's antiforgery token in a header.
+            client.DefaultRequestHeaders.Add(TokenHeader, Token(await client.GetStringAsync("/WorkSlips")));
             return client;
         }
 
+        public const string TokenHeader = "RequestVerificationToken";
+
+        private static string Token(string html) =>
+            Regex.Match(html, "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)").Groups[1].Value;
+
         /// <summary>Posts to a page with the antiforgery token that the page gives.</summary>
-        public static async Task<HttpResponseMessage> PostPage(HttpClient client, string page, params (string, object?)[] fields)
-        {
-            var html = await client.GetStringAsync(page);
-            var token = Regex.Match(html, "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)").Groups[1].Value;
-            return await client.PostAsync(page, Form([.. fields, ("__RequestVerificationToken", token)]));
-        }
+        public static async Task<HttpResponseMessage> PostPage(HttpClient client, string page, params (string, object?)[] fields) =>
+            await client.PostAsync(page, Form([.. fields, ("__RequestVerificationToken", Token(await client.GetStringAsync(page)))]));
 
         public static FormUrlEncodedContent Form(params (string Key, object? Value)[] fields) =>
             new(fields.Select(x => new KeyValuePair<string, string>(x.Key, Convert.ToString(x.Value) ?? "")));

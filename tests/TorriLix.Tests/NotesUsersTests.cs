@@ -40,6 +40,11 @@ namespace TorriLix.Tests
             list = await client.GetStringAsync("/Notes");
             Assert.True(list.IndexOf("Commande") < list.IndexOf("Vidange huile"));
 
+            // A form that another site posts carries no antiforgery token and deletes nothing.
+            var token = client.DefaultRequestHeaders.GetValues(App.TokenHeader).Single();
+            client.DefaultRequestHeaders.Remove(App.TokenHeader);
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/Notes/Delete", App.Form(("id", second)))).StatusCode);
+            client.DefaultRequestHeaders.Add(App.TokenHeader, token);
             Assert.True((await App.Json(client.PostAsync("/Notes/Delete", App.Form(("id", second))))).GetProperty("success").GetBoolean());
             Assert.False((await App.Json(client.PostAsync("/Notes/Delete", App.Form(("id", second))))).GetProperty("success").GetBoolean());
             Assert.DoesNotContain("Commande", await client.GetStringAsync("/Notes"));

@@ -12,12 +12,14 @@ function show(text) {
 }
 
 // Sends a request; a number, object or array body goes as JSON. A refusal is shown and thrown.
+// The antiforgery token of the page (the layout's sign-out form holds one) goes in a header.
 async function send(url, body, method = 'POST') {
     const json = body !== undefined && !(body instanceof URLSearchParams || body instanceof FormData);
+    const token = document.querySelector('input[name=__RequestVerificationToken]').value;
     const response = await fetch(url, {
         method,
         body: json ? JSON.stringify(body) : body,
-        headers: json ? { 'Content-Type': 'application/json' } : {}
+        headers: json ? { 'Content-Type': 'application/json', RequestVerificationToken: token } : { RequestVerificationToken: token }
     });
     const text = await response.text();
     if (!response.ok) {
