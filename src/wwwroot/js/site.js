@@ -19,7 +19,7 @@ async function send(url, body, method = 'POST') {
     const response = await fetch(url, {
         method,
         body: json ? JSON.stringify(body) : body,
-        headers: json ? { 'Content-Type': 'application/json', RequestVerificationToken: token } : { RequestVerificationToken: token }
+        headers: { RequestVerificationToken: token, ...(json && { 'Content-Type': 'application/json' }) }
     });
     const text = await response.text();
     if (!response.ok) {
