@@ -87,7 +87,7 @@ namespace TorriLix.UI.Controllers
             // Admins edit any employee; members only their own.
             if (!CanEditEmployeeHours(employeId) || workTimes.Any(x => x.EmployeId != employeId))
             {
-                return StatusCode(403);
+                return StatusCode(StatusCodes.Status403Forbidden);
             }
 
             // Existing rows must belong to this employee and to this slip.
@@ -98,7 +98,7 @@ namespace TorriLix.UI.Controllers
                 var existing = _workSlipsLA.GetWorkTime(workTime.Id);
                 if (existing?.EmployeId != employeId)
                 {
-                    return StatusCode(403);
+                    return StatusCode(StatusCodes.Status403Forbidden);
                 }
 
                 // The right employee on the wrong slip gets 400, not 403.
@@ -193,7 +193,7 @@ namespace TorriLix.UI.Controllers
             // An unknown id also answers 403, not 404.
             if (workTime is null || !CanEditEmployeeHours(workTime.EmployeId))
             {
-                return StatusCode(403);
+                return StatusCode(StatusCodes.Status403Forbidden);
             }
 
             var success = _workSlipsLA.DeleteWorkTime(id);
